@@ -1,0 +1,26 @@
+using QuadaRel.Core.Models;
+using QuadaRel.Core.Others;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace QuadaRel.Core.Services
+{
+    public interface IExportService
+    {
+        Task GenerateCsvExport();
+
+        /// <summary>
+        /// Writes the PDF for the given members into the caller's stream.
+        /// </summary>
+        Task GeneratePdfMemberExportAsync(List<MemberModel> members, string htmlTemplate, Stream stream);
+
+        Task GeneratePdfExportAsync(List<MemberModel> members, string htmlTemplate, DateTime startDate, DateTime endDate);
+
+        /// <summary>
+        /// Raised with progress while a PDF export runs.
+        /// </summary>
+        event EventHandler<PdfExportStatusEventArgs> PdfExportStatusUpdate;
+    }
+}

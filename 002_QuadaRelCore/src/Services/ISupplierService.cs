@@ -1,0 +1,20 @@
+using QuadaRel.Core.Models;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace QuadaRel.Core.Services
+{
+    public interface ISupplierService
+    {
+        /// <summary>
+        /// Filters suppliers by the given search text.
+        /// </summary>
+        Task<IEnumerable<SupplierModel>> GetAllSuppliersAsync(string searchText);
+
+        void NewSupplier(SupplierModel supplier);
+
+        void UpdateSupplier(SupplierModel supplier);
+
+        void DeleteSupplier(SupplierModel supplier);
+    }
+}
