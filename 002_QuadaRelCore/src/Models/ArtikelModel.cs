@@ -6,21 +6,21 @@ namespace QuadaRel.Core.Models
         {
 
         }
-        public ArtikelModel(ulong artikelid,
+        public ArtikelModel(ulong itemId,
                             string matchcode,
                             string description,
-                            decimal sellingprice_members,
-                            decimal sellingprice_guests,
-                            int taxId,
-                            int mwSt)
+                            decimal sellingPrice_Members,
+                            decimal sellingPrice_Guests,
+                            int mwst,
+                            int mwstPercentage)
         {
-            ArtikelID = artikelid;
+            ArtikelID = itemId;
             Matchcode = matchcode;
             Description = description;
-            SellingPrice_Members = sellingprice_members;
-            SellingPrice_Guests = sellingprice_guests;
-            TaxId = taxId;
-            MwSt = mwSt;
+            SellingPrice_Members = sellingPrice_Members;
+            SellingPrice_Guests = sellingPrice_Guests;
+            TaxId = mwst;
+            MwSt = mwstPercentage;
         }
 
         public ulong ArtikelID { get; set; }

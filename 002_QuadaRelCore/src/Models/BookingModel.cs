@@ -9,34 +9,34 @@ namespace QuadaRel.Core.Models
         {
         }
 
-        public BookingModel(ulong transactionID, DateTime? transactionDate, DateTime? documentDate,
-            ulong? article, string artikelName, decimal articleSalesPrice, 
-            string bookingType, ulong? member, string memberName, ulong? vendor, string debitAccount, 
-            string creditAccount, decimal netSinglePrice, decimal netPriceTotal, decimal brutPriceTotal, 
-            int mwSt, int quantity, string comment, string vendorName, DateTime? export_csv, DateTime? export_pdf, ulong? relatedBookingId)
+        public BookingModel(ulong transactionId, DateTime? transactionDate, DateTime? documentDate,
+            ulong? article, string itemDescription, decimal price_Member, 
+            string bookingType, ulong? member = null, string MemberName = null, ulong? vendorId = null, string debitAccount = null, 
+            string creditAccount = null, decimal netSinglePrice = 0, decimal netPriceTotal = 0, decimal brutPriceTotal = 0, 
+            int mwst = 0, int quantity = 0, string comment = null, string vendorName = null, DateTime? exportTime = null, DateTime? pdfExportTime = null, ulong? relatedB = null)
         {
-            TransactionID = transactionID; 
+            TransactionID = transactionId; 
             TransactionDate = transactionDate;
             DocumentDate = documentDate;
             Article = article;
-            ArticleName = artikelName;
-            ArticleSalesPrice = articleSalesPrice;
+            ArticleName = itemDescription;
+            ArticleSalesPrice = price_Member;
             BookingType = bookingType;
             Member = member;
-            MemberName = memberName;
-            Vendor = vendor;
+            this.MemberName = MemberName;
+            Vendor = vendorId;
             VendorName = vendorName;
             DebitAccount = debitAccount;
             CreditAccount = creditAccount;
             NetSinglePrice = netSinglePrice;
             NetPriceTotal = netPriceTotal;
             BrutPriceTotal = brutPriceTotal;
-            MwSt = mwSt;
+            MwSt = mwst;
             Quantity = quantity;
             Comment = comment;
-            Export_csv = export_csv;
-            Export_pdf = export_pdf;
-            RelatedBookingId = relatedBookingId;
+            Export_csv = exportTime;
+            Export_pdf = pdfExportTime;
+            RelatedBookingId = relatedB;
         }
 
         public ulong TransactionID { get; set; }

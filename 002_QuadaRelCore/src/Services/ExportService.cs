@@ -1,10 +1,13 @@
 using QuadaRel.Core.Models;
+using CsvHelper;
+using CsvHelper.Configuration;
 using iText.Html2pdf;
 using iText.Kernel.Geom;
 using iText.Kernel.Pdf;
 using LightInject;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -22,6 +25,23 @@ namespace QuadaRel.Core.Services
         private ISettingsProvider settingsProvider = IoC_Manager.ServiceContainer.GetInstance<ISettingsProvider>();
         private IBookingsService bookingsService = IoC_Manager.ServiceContainer.GetInstance<IBookingsService>();
         public event EventHandler<PdfExportStatusEventArgs> PdfExportStatusUpdate;
+
+        /// <summary>
+        /// Writes the grouped rows of the period as German CSV (";" and decimal comma), headed by
+        /// the VereinsfliegerModel property names; fetching the rows stamps them exported. The
+        /// caller's stream stays open.
+        /// </summary>
+        public Task GenerateCsvExport(DateTime startDate, DateTime endDate, Stream stream)
+        {
+            return Task.Run(() =>
+            {
+                var rows = bookingsService.GetVereinsfliegerExport(startDate, endDate);
+                var config = new CsvConfiguration(CultureInfo.GetCultureInfo("de-DE")) { Delimiter = ";" };
+                using var writer = new StreamWriter(stream, Encoding.UTF8, 1024, true);
+                using var csv = new CsvWriter(writer, config);
+                csv.WriteRecords(rows);
+            });
+        }
 
         /// <summary>
         /// Builds one numbered table row per member and renders the filled template into the

@@ -9,7 +9,7 @@ namespace QuadaRel.Core.Services
         /// <summary>
         /// Filters by the given search text; the contract does not say what null or empty returns.
         /// </summary>
-        Task<IEnumerable<AccountModel>> GetAllAccountsAsync(string searchText);
+        Task<IEnumerable<AccountModel>> GetAllAccountsAsync(string searchText = null);
 
         void NewAccount(AccountModel account);
 

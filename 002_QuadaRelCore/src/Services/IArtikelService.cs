@@ -9,7 +9,7 @@ namespace QuadaRel.Core.Services
         /// <summary>
         /// Filters articles by the given search text.
         /// </summary>
-        Task<IEnumerable<ArtikelModel>> GetAllArtikelAsync(string searchText);
+        Task<IEnumerable<ArtikelModel>> GetAllArtikelAsync(string searchText = null);
 
         void UpdateArtikel(ArtikelModel artikel);
         

@@ -9,7 +9,10 @@ namespace QuadaRel.Core.Services
 {
     public interface IExportService
     {
-        Task GenerateCsvExport();
+        /// <summary>
+        /// Writes the Vereinsflieger rows of the period as CSV into the caller's stream.
+        /// </summary>
+        Task GenerateCsvExport(DateTime startDate, DateTime endDate, Stream stream);
 
         /// <summary>
         /// Writes the PDF for the given members into the caller's stream.

@@ -7,7 +7,7 @@ namespace QuadaRel.Core.Services
 {
     public interface IMemberService
     {
-        Task<IEnumerable<MemberModel>> GetAllMembersAsync(string searchText);
+        Task<IEnumerable<MemberModel>> GetAllMembersAsync(string searchText = null);
 
         /// <summary>
         /// Members limited to the given date range, for export.

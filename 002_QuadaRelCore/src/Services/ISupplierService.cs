@@ -9,7 +9,7 @@ namespace QuadaRel.Core.Services
         /// <summary>
         /// Filters suppliers by the given search text.
         /// </summary>
-        Task<IEnumerable<SupplierModel>> GetAllSuppliersAsync(string searchText);
+        Task<IEnumerable<SupplierModel>> GetAllSuppliersAsync(string searchText = null);
 
         void NewSupplier(SupplierModel supplier);
 
