@@ -1,4 +1,5 @@
 using Microsoft.Toolkit.Mvvm.Input;
+using LightInject;
 
 
 using QuadaRel.Core.Helpers;

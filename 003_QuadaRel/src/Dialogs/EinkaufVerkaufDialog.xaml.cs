@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using static LightInject.ServiceFactoryExtensions;
 using QuadaRel.Core.Helpers;
 using QuadaRel.Core.Models;
 using QuadaRel.Core.Services;
@@ -163,13 +164,13 @@ namespace QuadaRel.Dialogs
                 // Netto is backed out of the gross price: gross is quantity times the guest price,
                 // and net divides that by 1 + MwSt/100. For example, 2 × 11.90 at MwSt 19 gives
                 // gross 23.80 and net 20.00.
-                nb_NettoGesamt.Value = ((double)selectedart.SellingPrice_Guests * nb_Qty.Value) / (1 + selectedart.MwSt/100);
+                nb_NettoGesamt.Value = ((double)selectedart.SellingPrice_Guests * nb_Qty.Value) / (1 + selectedart.MwSt/100d);
                 nb_Brutto.Value = (double)selectedart.SellingPrice_Guests * nb_Qty.Value;
                 nb_Brutto.Value = Math.Round(nb_Brutto.Value, 2);
                 return;
             }
 
-            nb_NettoGesamt.Value = ((double)selectedart.SellingPrice_Members * nb_Qty.Value) / (1 + selectedart.MwSt/100);
+            nb_NettoGesamt.Value = ((double)selectedart.SellingPrice_Members * nb_Qty.Value) / (1 + selectedart.MwSt/100d);
             nb_Brutto.Value = (double)selectedart.SellingPrice_Members * nb_Qty.Value;
             nb_Brutto.Value = Math.Round(nb_Brutto.Value, 2);
         }

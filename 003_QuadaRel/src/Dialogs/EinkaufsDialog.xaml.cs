@@ -1,4 +1,3 @@
-using QuadaRel.CheckSqlServices;
 using QuadaRel.Core;
 using QuadaRel.Core.Helpers;
 using QuadaRel.Core.Models;
@@ -11,6 +10,7 @@ using Windows.UI.Popups;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls;
+using LightInject;
 using QuadaRel.ViewModels;
 using System.Windows;
 
@@ -268,68 +268,68 @@ namespace QuadaRel.Dialogs
                     // This local shadows the booking19 field, so the field stays null and the next
                     // save with the window left open creates new bookings again rather than
                     // updating these.
-                    BookingModel? booking19 = new BookingModel(Id: 0,
-                                                                Entry: DateTime.Now,
-                                                                DocumentDate: Convert.ToDateTime(dp_Beleg.Date.DateTime),
-                                                                DocumentNo: null,
-                                                                Reference: null,
-                                                                PosNo: 0,
-                                                                Type: "Einkauf",
-                                                                Member: selectedMember.MemberID,
+                    BookingModel? booking19 = new BookingModel(transactionId: 0,
+                                                                transactionDate: DateTime.Now,
+                                                                documentDate: Convert.ToDateTime(dp_Beleg.Date.DateTime),
+                                                                article: null,
+                                                                itemDescription: null,
+                                                                price_Member: 0,
+                                                                bookingType: "Einkauf",
+                                                                member: selectedMember.MemberID,
                                                                 MemberName: selectedMember.FullName,
-                                                                Trip: null,
-                                                                DebitAcct: selectedMember.VereinsfliegerAcct,
-                                                                CreditAccount: selectedAccount.Account,
-                                                                NetPriceTotal: Convert.ToDecimal(nb_Netto19.Value.ToString("0.00")),
-                                                                NetPay: Convert.ToDecimal(nb_Netto19.Value.ToString("0.00")),
-                                                                BrutPriceTotal: Convert.ToDecimal(nb_Brutto19.Value.ToString("0.00")),
-                                                                Tax: taxService.GetHighTax().Result.Value,
-                                                                PartOfCombination: 1,
-                                                                Comment: tb_Comment.Text,
-                                                                Info: null,
-                                                                Cancel: null,
-                                                                Storno: null,
-                                                                Employee: null
+                                                                vendorId: null,
+                                                                debitAccount: selectedMember.VereinsfliegerAcct,
+                                                                creditAccount: selectedAccount.Account,
+                                                                netSinglePrice: Convert.ToDecimal(nb_Netto19.Value.ToString("0.00")),
+                                                                netPriceTotal: Convert.ToDecimal(nb_Netto19.Value.ToString("0.00")),
+                                                                brutPriceTotal: Convert.ToDecimal(nb_Brutto19.Value.ToString("0.00")),
+                                                                mwst: taxService.GetHighTax().Result.Value,
+                                                                quantity: 1,
+                                                                comment: tb_Comment.Text,
+                                                                vendorName: null,
+                                                                exportTime: null,
+                                                                pdfExportTime: null,
+                                                                relatedB: null
                                                                );
 
                     // This also shadows a field. Both bookings are always built, but only those
                     // with a non-zero gross are passed to the service below.
-                    BookingModel? booking7 = new BookingModel(Id: 0, 
-                                                                Entry: DateTime.Now,
-                                                                DocumentDate: Convert.ToDateTime(dp_Beleg.Date.DateTime),
-                                                                DocumentNo: null,
-                                                                Reference: null,
-                                                                PosNo: 0,
-                                                                Type: "Einkauf",
-                                                                Member: selectedMember.MemberID,
+                    BookingModel? booking7 = new BookingModel(transactionId: 0, 
+                                                                transactionDate: DateTime.Now,
+                                                                documentDate: Convert.ToDateTime(dp_Beleg.Date.DateTime),
+                                                                article: null,
+                                                                itemDescription: null,
+                                                                price_Member: 0,
+                                                                bookingType: "Einkauf",
+                                                                member: selectedMember.MemberID,
                                                                 MemberName: selectedMember.FullName,
-                                                                Trip: null,
-                                                                DebitAcct: selectedMember.VereinsfliegerAcct,
-                                                                CreditAccount: selectedAccount.Account,
-                                                                NetPriceTotal: Convert.ToDecimal(nb_Netto7.Value.ToString("0.00")),
-                                                                NetPay: Convert.ToDecimal(nb_Netto7.Value.ToString("0.00")),
-                                                                BrutPriceTotal: Convert.ToDecimal(nb_Brutto7.Value.ToString("0.00")),
-                                                                Tax: taxService.GetLowTax().Result.Value,
-                                                                PartOfCombination: 1,
-                                                                Comment: tb_Comment.Text,
-                                                                Info: null,
-                                                                Cancel: null,
-                                                                Storno: null,
-                                                                Employee: null
+                                                                vendorId: null,
+                                                                debitAccount: selectedMember.VereinsfliegerAcct,
+                                                                creditAccount: selectedAccount.Account,
+                                                                netSinglePrice: Convert.ToDecimal(nb_Netto7.Value.ToString("0.00")),
+                                                                netPriceTotal: Convert.ToDecimal(nb_Netto7.Value.ToString("0.00")),
+                                                                brutPriceTotal: Convert.ToDecimal(nb_Brutto7.Value.ToString("0.00")),
+                                                                mwst: taxService.GetLowTax().Result.Value,
+                                                                quantity: 1,
+                                                                comment: tb_Comment.Text,
+                                                                vendorName: null,
+                                                                exportTime: null,
+                                                                pdfExportTime: null,
+                                                                relatedB: null
                                                               );
 
                     // With both gross amounts set, the two bookings go to the service together as
                     // a pair. Otherwise each non-zero one is saved on its own.
                     if (nb_Brutto7.Value != 0 && nb_Brutto19.Value != 0)
                     {
-                        _ = bookingsService.NewBookingPair(booking7, booking19);
+                        bookingsService.NewBookingPair(booking7, booking19);
                     }
                     else
                     {
                         if(nb_Brutto7.Value != 0)
-                            _ = bookingsService.NewBooking(booking7);
+                            bookingsService.NewBooking(booking7);
                         if (nb_Brutto19.Value != 0)
-                            _ = bookingsService.NewBooking(booking19);
+                            bookingsService.NewBooking(booking19);
                     }
 
                     // Only the local variables are cleared here. The fields are untouched.
