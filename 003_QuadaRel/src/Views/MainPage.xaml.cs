@@ -33,5 +33,20 @@ namespace QuadaRel.Views
         {
             this.Frame.Navigate(typeof(SupplierPage));
         }
+
+        private void btn_Accounts_Click(object sender, Windows.UI.Xaml.RoutedEventArgs e)
+        {
+            this.Frame.Navigate(typeof(KontenplanPage));
+        }
+
+        private void btn_Export_Click(object sender, Windows.UI.Xaml.RoutedEventArgs e)
+        {
+            this.Frame.Navigate(typeof(ExportPage));
+        }
+
+        private void btn_Settings_Click(object sender, Windows.UI.Xaml.RoutedEventArgs e)
+        {
+            this.Frame.Navigate(typeof(SettingsPage));
+        }
     }
 }
