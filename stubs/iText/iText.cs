@@ -71,14 +71,11 @@ namespace iText.Html2pdf
     public class ConverterProperties
     {
         /// <summary>
-        /// Kept for the caller; the HTML arrives as a .NET string, so it needs no decoding here.
+        /// Nothing to do here: the HTML arrives as a .NET string, so it needs no decoding.
         /// </summary>
         public void SetCharset(string charset)
         {
-            Charset = charset;
         }
-
-        internal string Charset { get; private set; }
     }
 
     public static class HtmlConverter
