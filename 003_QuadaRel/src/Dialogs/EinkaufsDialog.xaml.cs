@@ -164,7 +164,7 @@ namespace QuadaRel.Dialogs
 
             }
             else
-                nb_Brutto19.Value = 0;
+                nb_Netto7.Value = 0;
         }
 
         private void AutoSuggestBox1_SuggestionChosen(AutoSuggestBox sender, AutoSuggestBoxSuggestionChosenEventArgs args)
@@ -204,6 +204,13 @@ namespace QuadaRel.Dialogs
 
             try
             {
+                // An empty NumberBox holds NaN: an amount left empty counts as 0.
+                foreach (NumberBox numberBox in new[] { nb_Brutto19, nb_Brutto7, nb_Netto19, nb_Netto7 })
+                {
+                    if (double.IsNaN(numberBox.Value))
+                        numberBox.Value = 0;
+                }
+
                 // A year before 1900 is treated as no date entered.
                 if (dp_Beleg.Date.Year < 1900)
                 {
