@@ -39,7 +39,9 @@ namespace QuadaRel.Core.Tests
             Assert.Equal(anna.MemberID, counted.MemberID);
             Assert.Equal((2ul, 0ul, 2ul, 0ul), (counted.CountPDFNotExported, counted.CountPDFExported, counted.CountCSVNotExported, counted.CountCSVExported));
 
-            var carl = NewMember("Carl", Token());
+            // A word with a regex metacharacter is searched as plain text.
+            var carl = NewMember("Carl", $"({Token()})");
+            Assert.Equal(carl.MemberID, service.GetAllMembersAsync(carl.LastName.TrimEnd(')')).Result.Single().MemberID);
             service.DeleteMember(carl);
             Assert.DoesNotContain(service.GetAllMembersAsync().Result, m => m.MemberID == carl.MemberID);
         }
@@ -57,6 +59,7 @@ namespace QuadaRel.Core.Tests
             Assert.Equal(new[] { "Bier " + token, "Kuchen " + token }, found.Select(a => a.Description));
             Assert.Equal(new[] { 19, 7 }, found.Select(a => a.MwSt));
             Assert.Equal(new[] { 3, 2 }, found.Select(a => a.TaxId));
+            Assert.Equal(2, service.GetAllArtikelAsync($"{token} (+").Result.Count());
 
             beer.SellingPrice_Members = 2.75m;
             beer.TaxId = 2;
@@ -92,6 +95,7 @@ namespace QuadaRel.Core.Tests
 
             var found = service.GetAllSuppliersAsync($"{first} {second}").Result.ToList();
             Assert.Equal(new[] { "Bäcker " + second, "Metro" }, found.Select(s => s.Name));
+            Assert.Equal(found.Count, service.GetAllSuppliersAsync($"{first} {second} (+").Result.Count());
 
             metro.Comment = "Großhandel";
             service.UpdateSupplier(metro);
@@ -113,6 +117,7 @@ namespace QuadaRel.Core.Tests
 
             var found = service.GetAllAccountsAsync("nothing " + token).Result.ToList();
             Assert.Equal(new[] { "Aufwand " + token, "Erlöse " + token }, found.Select(a => a.Description));
+            Assert.Equal(2, service.GetAllAccountsAsync($"{token} (+").Result.Count());
 
             sales.TaxAccount = "1771";
             service.UpdateAccount(sales);

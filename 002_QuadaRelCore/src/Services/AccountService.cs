@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace QuadaRel.Core.Services
 {
@@ -29,9 +30,10 @@ namespace QuadaRel.Core.Services
             if (!string.IsNullOrWhiteSpace(searchText))
             {
                 // Blank-separated words become a regex alternation, e.g. "bar  fuel" ->
-                // "bar|fuel", matching descriptions that contain either word.
+                // "bar|fuel", matching descriptions that contain either word. Each word is escaped,
+                // so "(7%)" is matched as plain text.
                 var words = searchText.Split(' ').Where(w => !string.IsNullOrWhiteSpace(w)).ToArray();
-                regexText = string.Join("|", words);
+                regexText = string.Join("|", words.Select(Regex.Escape));
 
                 sql = sql + "where k_desc REGEXP @regexText ";
             }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using MySqlConnector;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace QuadaRel.Core.Services
 {
@@ -30,7 +31,7 @@ namespace QuadaRel.Core.Services
             {
                 // Same word split as the account search: "beer cola" -> "beer|cola".
                 var words = searchText.Split(' ').Where(w => !string.IsNullOrWhiteSpace(w)).ToArray();
-                regexText = string.Join("|", words);
+                regexText = string.Join("|", words.Select(Regex.Escape));
 
                 // The tax id is also regex-matched, so a numeric word like "7" finds items whose
                 // tax id contains 7.

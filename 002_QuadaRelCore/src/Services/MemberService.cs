@@ -3,6 +3,7 @@ using LightInject;
 using MySqlConnector;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using QuadaRel.Core.Helpers;
 
@@ -28,7 +29,7 @@ namespace QuadaRel.Core.Services
                 // Runs of spaces yield empty entries, which are dropped so the pattern has no
                 // empty branch that would match every row.
                 string[] words = searchText.Split(' ').Where(w => !string.IsNullOrWhiteSpace(w)).ToArray();
-                regexText = string.Join("|", words);
+                regexText = string.Join("|", words.Select(Regex.Escape));
                 GetTable = GetTable +
                     "where acct_lastname REGEXP @regexText " +
                     "or acct_firstname REGEXP @regexText " +

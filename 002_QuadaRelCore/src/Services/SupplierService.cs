@@ -3,6 +3,7 @@ using LightInject;
 using MySqlConnector;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using QuadaRel.Core.Helpers;
 
@@ -25,7 +26,7 @@ namespace QuadaRel.Core.Services
             if (!string.IsNullOrWhiteSpace(searchText))
             {
                 string[] words = searchText.Split(' ').Where(w => !string.IsNullOrWhiteSpace(w)).ToArray();
-                regexText = string.Join("|", words);
+                regexText = string.Join("|", words.Select(Regex.Escape));
                 GetTable = GetTable +
                     "where vnd_name REGEXP @regexText " +
                     "or vnd_code REGEXP @regexText ";
