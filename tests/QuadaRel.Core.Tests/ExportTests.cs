@@ -55,6 +55,7 @@ namespace QuadaRel.Core.Tests
         public void PdfExport_MailsOneStatementPerMemberWithBookings_AndStampsThem()
         {
             string token = Token();
+            var connections = ServerConnections();
             var start = new DateTime(2009, 5, 1);
             var end = new DateTime(2009, 5, 31);
             var gina = NewMember("Gina", token, $"gina-{token}@example.test");
@@ -90,6 +91,7 @@ namespace QuadaRel.Core.Tests
             Assert.Empty(bookings.GetBookingsforPdfExport((int)gina.MemberID, start, end).Result);
             var stamped = Get<IMemberService>().GetAllMembersAsyncForExport(start, end).Result.Single(m => m.MemberID == gina.MemberID);
             Assert.Equal((0ul, 2ul), (stamped.CountPDFNotExported, stamped.CountPDFExported));
+            Assert.Equal(connections, ServerConnections());
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace QuadaRel.Core.Tests
         public void Members_SearchAddChangeDelete_AndListThoseWithBookingsInAPeriod()
         {
             var service = Get<IMemberService>();
+            var connections = ServerConnections();
             string first = Token(), second = Token();
             var anna = NewMember("Anna", first, $"{Token()}@example.test");
             var bert = NewMember("Bert", "Berg", $"{second}@example.test");
@@ -44,12 +45,14 @@ namespace QuadaRel.Core.Tests
             Assert.Equal(carl.MemberID, service.GetAllMembersAsync(carl.LastName.TrimEnd(')')).Result.Single().MemberID);
             service.DeleteMember(carl);
             Assert.DoesNotContain(service.GetAllMembersAsync().Result, m => m.MemberID == carl.MemberID);
+            Assert.Equal(connections, ServerConnections());
         }
 
         [Fact]
         public void Articles_SearchWithTaxPercent_AddChangeDelete()
         {
             var service = Get<IArtikelService>();
+            var connections = ServerConnections();
             string token = Token();
             var beer = NewArtikel("Bier " + token, 2.50m, taxId: 3);
             var cake = NewArtikel("Kuchen " + token, 1.80m, taxId: 2);
@@ -69,6 +72,7 @@ namespace QuadaRel.Core.Tests
 
             service.DeleteArtikel(cake);
             Assert.Single(service.GetAllArtikelAsync(token).Result);
+            Assert.Equal(connections, ServerConnections());
         }
 
         [Fact]
@@ -86,6 +90,7 @@ namespace QuadaRel.Core.Tests
         public void Suppliers_SearchAddChangeDelete()
         {
             var service = Get<ISupplierService>();
+            var connections = ServerConnections();
             string first = Token(), second = Token();
             var metro = new SupplierModel { Matchcode = first, Name = "Metro", Comment = "Getränke" };
             var baker = new SupplierModel { Matchcode = "BK", Name = "Bäcker " + second };
@@ -103,12 +108,14 @@ namespace QuadaRel.Core.Tests
 
             service.DeleteSupplier(baker);
             Assert.Empty(service.GetAllSuppliersAsync(second).Result);
+            Assert.Equal(connections, ServerConnections());
         }
 
         [Fact]
         public void Accounts_SearchAddChangeDelete()
         {
             var service = Get<IAccountService>();
+            var connections = ServerConnections();
             string token = Token();
             var sales = new AccountModel { Account = token.Substring(0, 8), Description = "Erlöse " + token, TaxAccount = "1776" };
             var purchase = new AccountModel { Account = token.Substring(1, 8), Description = "Aufwand " + token, TaxAccount = "1576" };
@@ -125,6 +132,7 @@ namespace QuadaRel.Core.Tests
 
             service.DeleteAccount(purchase);
             Assert.Single(service.GetAllAccountsAsync(token).Result);
+            Assert.Equal(connections, ServerConnections());
         }
 
         [Fact]

@@ -60,6 +60,14 @@ namespace QuadaRel.Core.Tests
             new MySqlCommand(sql, connection).ExecuteNonQuery();
         }
 
+        /// <summary>The server's connections to the test database; a service that leaves one open makes it grow.</summary>
+        public static long ServerConnections()
+        {
+            using var connection = new MySqlConnection(Settings.Db_ConnectionString);
+            connection.Open();
+            return (long)new MySqlCommand("SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE DB = DATABASE()", connection).ExecuteScalar();
+        }
+
         public static MemberModel NewMember(string name, string lastName, string mail = null)
         {
             var member = new MemberModel { Name = name, LastName = lastName, Matchcode = name.Substring(0, 1) + lastName.Substring(0, 1), EMail = mail, ActiveStatus = true };

@@ -39,7 +39,7 @@ namespace QuadaRel.Core.Services
             }
             sql = sql + "order by k_desc ";
 
-            var connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using var connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
             connection.Open();
             var command = new MySqlCommand(sql, connection);
             // The parameter is bound only when a search filter was added to the SQL.
@@ -69,7 +69,7 @@ namespace QuadaRel.Core.Services
                 "set k_acct = @account, k_desc = @description, k_taxAcct = @taxAccount " +
                 "where k_acct = @account";
 
-            MySqlConnection connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
             connection.Open();
             MySqlCommand command = new MySqlCommand(sqlString, connection);
             // A null field is stored as an empty string, not NULL.
@@ -85,7 +85,7 @@ namespace QuadaRel.Core.Services
                 "INSERT INTO Account (k_acct, k_desc, k_taxAcct) VALUES (" +
                 "@account, @description, @taxAccount);";
 
-            MySqlConnection connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
             connection.Open();
             MySqlCommand command = new MySqlCommand(sqlString, connection);
             command.Parameters.AddWithValue("@account", account.Account ?? "");
@@ -103,7 +103,7 @@ namespace QuadaRel.Core.Services
             string sqlString =
                 "DELETE FROM Account WHERE k_acct = @account";
 
-            MySqlConnection connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
             connection.Open();
             MySqlCommand command = new MySqlCommand(sqlString, connection);
             command.Parameters.AddWithValue("@account", account.Account ?? "");

@@ -41,7 +41,7 @@ namespace QuadaRel.Core.Services
             }
             sql = sql + "ORDER BY itm_description asc";
 
-            var connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using var connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
             connection.Open();
             var command = new MySqlCommand(sql, connection);
             if (regexText != null) command.Parameters.AddWithValue("@regexText", regexText);
@@ -78,7 +78,7 @@ namespace QuadaRel.Core.Services
                 $"itm_tax = '{artikel.TaxId}' " +
                 $"where itm_id = '{artikel.ArtikelID}'";
 
-            MySqlConnection connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
             connection.Open();
             MySqlCommand command = new MySqlCommand(sqlString, connection);
             command.Parameters.AddWithValue("@matchcode", artikel.Matchcode ?? "");
@@ -95,7 +95,7 @@ namespace QuadaRel.Core.Services
                 $"VALUES (@matchcode, @description, '{artikel.SellingPrice_Members.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)}', " +
                 $"'{artikel.SellingPrice_Guests.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)}', '{artikel.TaxId}'); select last_insert_id()";
 
-            MySqlConnection connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
             connection.Open();
             MySqlCommand command = new MySqlCommand(sqlString, connection);
             command.Parameters.AddWithValue("@matchcode", artikel.Matchcode ?? "");
@@ -114,7 +114,7 @@ namespace QuadaRel.Core.Services
             string sqlString =
                 $"DELETE FROM Article WHERE itm_id = '{artikel.ArtikelID}'";
 
-            MySqlConnection connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection connection = new MySqlConnection(settingsProvider.Db_ConnectionString);
             connection.Open();
             MySqlCommand command = new MySqlCommand(sqlString, connection);
             command.ExecuteNonQuery();

@@ -68,7 +68,7 @@ namespace QuadaRel.Core.Services
             else if (selectedSorting == "Buchungsart") sql += "ORDER BY buch_type DESC ";
             else sql += "ORDER BY buch_trdate DESC ";
 
-            var connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
+            using var connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
             connection.Open();
             var command = new MySqlCommand(sql, connection);
             MySqlDataReader reader = command.ExecuteReader();
@@ -110,7 +110,7 @@ namespace QuadaRel.Core.Services
 
         public void NewBooking(BookingModel booking)
         {
-            var connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
+            using var connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
             connection.Open();
 
             InsertBooking(booking, connection, null);
@@ -124,11 +124,12 @@ namespace QuadaRel.Core.Services
         /// </summary>
         public void NewBookingPair(BookingModel booking1, BookingModel booking2)
         {
-            MySqlConnection connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
+            using MySqlConnection connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
 
             connection.Open();
 
-            MySqlTransaction transaction = connection.BeginTransaction();
+            // Disposed uncommitted when an insert or update throws, which rolls it back.
+            using MySqlTransaction transaction = connection.BeginTransaction();
 
             ulong bookingId1 = InsertBooking(booking1, connection, transaction);
             ulong bookingId2 = InsertBooking(booking2, connection, transaction);
@@ -224,7 +225,7 @@ namespace QuadaRel.Core.Services
             string sqlString =
                 $"DELETE FROM Bookings WHERE buch_id = '{booking.TransactionID}' and buch_export IS NULL ";
 
-            MySqlConnection connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
+            using MySqlConnection connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
             connection.Open();
             
             var command = new MySqlCommand(sqlString, connection);
@@ -258,7 +259,7 @@ namespace QuadaRel.Core.Services
             string sqlString =
                 $"update Bookings {sqlTable} where buch_id = '{booking.TransactionID}' and buch_export IS NULL;";
 
-            MySqlConnection connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
+            using MySqlConnection connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
             connection.Open();
             var command = new MySqlCommand(sqlString, connection);
             command.Parameters.AddWithValue("@comment", booking.Comment ?? "");
@@ -313,7 +314,7 @@ namespace QuadaRel.Core.Services
                                 $"AND buch_rcdate <='{endDate:yyyy-MM-dd} 23:59:59' \n" +
                             "       AND buch_export IS NULL;";
 
-            var connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
+            using var connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
             connection.Open();
             var command = new MySqlCommand(sql, connection);
             // The reader reads only the first result set, the grouped SELECT; the UPDATE is the
@@ -356,7 +357,7 @@ namespace QuadaRel.Core.Services
                 $"AND book.buch_rcdate <='{endDate:yyyy-MM-dd} 23:59:59'" +
                 $" AND book.buch_pdf IS NULL AND book.buch_member = {memberId}";
 
-            var connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
+            using var connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
             connection.Open();
             var command = new MySqlCommand(sql, connection);
             MySqlDataReader reader = command.ExecuteReader();
@@ -406,7 +407,7 @@ namespace QuadaRel.Core.Services
 
             string sql = "update Bookings " + sqlTable + " where buch_id in (" + whereValues + ")";
 
-            MySqlConnection connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
+            using MySqlConnection connection = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
             connection.Open();
             var command = new MySqlCommand(sql, connection);
             command.ExecuteNonQuery();

@@ -37,7 +37,7 @@ namespace QuadaRel.Core.Services
                     "or acct_code REGEXP @regexText ";
             }
             GetTable = GetTable + "order by acct_lastname ";
-            MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand(GetTable, conn);
             // Bound even without a WHERE clause; an unused parameter is harmless.
@@ -79,7 +79,7 @@ namespace QuadaRel.Core.Services
                 string.Format("(SELECT COUNT(*) from Bookings WHERE buch_member = acct_id AND buch_export IS NOT NULL " +
                 "AND buch_rcdate >='{0:yyyy-MM-dd} 00:00:00' AND buch_rcdate <='{1:yyyy-MM-dd} 23:59:59') AS CountCSVExported " , startDate, endDate) +
                 "from Member having CountPDFNotExported > 0 or CountPDFExported > 0 or CountCSVNotExported > 0 or CountCSVExported > 0 order by acct_firstname, acct_lastname";
-            MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand(GetTable, conn);
 
@@ -108,7 +108,7 @@ namespace QuadaRel.Core.Services
         {
             string UpdateMember = "update Member set acct_code = @matchcode, acct_lastname = @lastName, acct_firstname = @name, acct_active = @active, acct_mail = @mail," +
                 " acct_vfacct = @vfAcct where acct_id = @id";
-            MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand(UpdateMember, conn);
             // Null strings are stored as empty strings.
@@ -126,7 +126,7 @@ namespace QuadaRel.Core.Services
         {
             string NewMember = "INSERT INTO Member (acct_code, acct_lastname, acct_firstname, acct_active, acct_mail, acct_vfacct)" +
                 "VALUES (@matchcode, @lastName, @name, @active, @mail, @vfAcct); select last_insert_id()";
-            MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand(NewMember, conn);
             cmd.Parameters.AddWithValue("@matchcode", member.Matchcode ?? "");
@@ -144,7 +144,7 @@ namespace QuadaRel.Core.Services
         public void DeleteMember(MemberModel member)
         {
             string DeleteMember = "DELETE FROM Member WHERE acct_id = @id";
-            MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand(DeleteMember, conn);
             cmd.Parameters.AddWithValue("@id", member.MemberID);

@@ -32,7 +32,7 @@ namespace QuadaRel.Core.Services
                     "or vnd_code REGEXP @regexText ";
             }
             GetTable = GetTable + "ORDER BY vnd_name asc";
-            MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand(GetTable, conn);
             cmd.Parameters.AddWithValue("@regexText", regexText);
@@ -57,7 +57,7 @@ namespace QuadaRel.Core.Services
             string UpdateSupplier = "update Vendor set vnd_code = @matchcode, vnd_name = @name, " +
                 "vnd_info = @comment " +
                 "where vnd_id = @id";
-            MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand(UpdateSupplier, conn);
             cmd.Parameters.AddWithValue("@matchcode", supplier.Matchcode ?? "");
@@ -72,7 +72,7 @@ namespace QuadaRel.Core.Services
             string NewSupplier = "INSERT INTO Vendor (vnd_code, vnd_name, vnd_info)" +
                 "VALUES (@matchcode, @name, @comment); " +
                 "select last_insert_id();";
-            MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand(NewSupplier, conn);
             cmd.Parameters.AddWithValue("@matchcode", supplier.Matchcode ?? "");
@@ -86,7 +86,7 @@ namespace QuadaRel.Core.Services
         public void DeleteSupplier(SupplierModel supplier)
         {
             string DeleteSupplier = "DELETE FROM Vendor WHERE vnd_id = @id";
-            MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
+            using MySqlConnection conn = new MySqlConnection(settingsProvider.Db_ConnectionString);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand(DeleteSupplier, conn);
             cmd.Parameters.AddWithValue("@id", supplier.ID);

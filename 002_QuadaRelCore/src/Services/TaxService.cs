@@ -19,7 +19,7 @@ namespace QuadaRel.Core.Services
             List<TaxModel> taxModels = new List<TaxModel>();
             String GetTable = "select * from Taxes";
 
-            MySqlConnection conn = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
+            using MySqlConnection conn = new MySqlConnection(currentSettingsProvider.Db_ConnectionString);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand(GetTable, conn);
 
