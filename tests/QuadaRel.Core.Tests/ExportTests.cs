@@ -61,6 +61,7 @@ namespace QuadaRel.Core.Tests
             var gina = NewMember("Gina", token, $"gina-{token}@example.test");
             var hans = NewMember("Hans", token, $"hans-{token}@example.test");
             var ida = NewMember("Ida", token, $"ida-{token}@example.test");
+            var falk = NewMember("Falk", token);
             var bookings = Get<IBookingsService>();
             var beer = NewArtikel("Bier " + token, 2.50m);
             bookings.NewBooking(Sale(gina, beer, 4, new DateTime(2009, 5, 2)));
@@ -69,15 +70,18 @@ namespace QuadaRel.Core.Tests
             purchase.Comment = "Milch gekauft";
             bookings.NewBooking(purchase);
             bookings.NewBooking(Sale(hans, beer, 1, new DateTime(2009, 5, 31)));
+            bookings.NewBooking(Sale(falk, beer, 1, new DateTime(2009, 5, 4)));
 
             var members = Get<IMemberService>().GetAllMembersAsyncForExport(start, end).Result.Where(m => m.LastName == token).ToList();
             members.Add(ida);
             var progress = new List<(int, int)>();
             var export = Get<IExportService>();
             export.PdfExportStatusUpdate += (sender, e) => progress.Add((e.ProcessedMembersCount, e.TotalMembersCount));
-            export.GeneratePdfExportAsync(members, Template("PdfExportTemplate.html"), start, end).Wait();
+            // Falk has no mail address: his statement fails, the members after him still get theirs.
+            var error = Assert.Throws<AggregateException>(() => export.GeneratePdfExportAsync(members, Template("PdfExportTemplate.html"), start, end).Wait());
+            Assert.Contains(falk.FullName, error.InnerException.Message);
 
-            Assert.Equal(new[] { (0, 3), (1, 3), (2, 3), (3, 3) }, progress);
+            Assert.Equal(new[] { (0, 4), (1, 4), (2, 4), (3, 4), (4, 4) }, progress);
             Assert.Empty(MailsTo(ida.EMail));
             var mail = Assert.Single(MailsTo(gina.EMail));
             Assert.Contains("Subject: Abrechnung 01.Mai.2009 - 31.Mai.2009", mail);
@@ -91,6 +95,7 @@ namespace QuadaRel.Core.Tests
             Assert.Empty(bookings.GetBookingsforPdfExport((int)gina.MemberID, start, end).Result);
             var stamped = Get<IMemberService>().GetAllMembersAsyncForExport(start, end).Result.Single(m => m.MemberID == gina.MemberID);
             Assert.Equal((0ul, 2ul), (stamped.CountPDFNotExported, stamped.CountPDFExported));
+            Assert.Single(bookings.GetBookingsforPdfExport((int)falk.MemberID, start, end).Result);
             Assert.Equal(connections, ServerConnections());
         }
 

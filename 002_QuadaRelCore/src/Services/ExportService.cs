@@ -78,7 +78,9 @@ namespace QuadaRel.Core.Services
         /// <summary>
         /// Sends one PDF statement per member who has bookings in the period, then marks those
         /// bookings as exported. Progress is reported before the first member and after each
-        /// member.
+        /// member. A member whose address is missing, invalid or refused gets no statement but
+        /// doesn't stop the others; such members are named in the AggregateException the task
+        /// ends with.
         /// </summary>
         public Task GeneratePdfExportAsync(List<MemberModel> members, string htmlTemplate, DateTime startDate, DateTime endDate)
         {
@@ -87,6 +89,7 @@ namespace QuadaRel.Core.Services
                 // Progress starts at 0 of the total so a listener can show an empty bar; this call
                 // throws if no handler is attached.
                 PdfExportStatusUpdate.Invoke(this, new PdfExportStatusEventArgs(members.Count, 0));
+                List<Exception> mailErrors = new List<Exception>();
                 for (int i = 0; i < members.Count; i++)
                 {                    
                     var member = members[i];
@@ -166,13 +169,23 @@ namespace QuadaRel.Core.Services
                         stream.Seek(0, SeekOrigin.Begin);
                         // Bookings are marked only after the send returns; if sending throws, they
                         // stay unexported and are picked up again on the next run.
-                        EmailPDF(member, stream, startDate, endDate);
+                        try
+                        {
+                            EmailPDF(member, stream, startDate, endDate);
+                        }
+                        catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is SmtpFailedRecipientException)
+                        {
+                            mailErrors.Add(new Exception($"Die Abrechnung für {member.FullName} wurde nicht versendet: {ex.Message}", ex));
+                            exportedTransactions.Clear();
+                        }
                         stream.Close();
                         if(exportedTransactions.Count>0)
                             bookingsService.UpdateExportPDF(exportedTransactions);
                     }
                     PdfExportStatusUpdate.Invoke(this, new PdfExportStatusEventArgs(members.Count, (i+1)));
                 }
+                if (mailErrors.Count > 0)
+                    throw new AggregateException(mailErrors);
 
 
             });                        
@@ -199,12 +212,12 @@ namespace QuadaRel.Core.Services
         private void EmailPDF(MemberModel member, Stream pdfStream, DateTime startDate, DateTime endDate)
         {
             //Object to build the message 
-            MailMessage mailMessage = new MailMessage();
+            using MailMessage mailMessage = new MailMessage();
             mailMessage.Body = ReplaceDate(settingsProvider.SMTP_MailBody, startDate, endDate);
             mailMessage.IsBodyHtml = true;
             mailMessage.Subject = ReplaceDate(settingsProvider.SMTP_Subject, startDate, endDate);
             mailMessage.From = new MailAddress(settingsProvider.SMTP_Sender);
-            // Throws if the member has no valid mail address, which stops the whole export loop.
+            // Throws if the member has no valid mail address.
             mailMessage.To.Add(member.EMail);
             Attachment attachment = new Attachment(pdfStream, new ContentType("application/pdf"));
             attachment.ContentDisposition.FileName = string.Format("MIRINIA Kantine - {0} - {1:yyyy.MM.dd} - {2:yyyy.MM.dd}.pdf",
@@ -212,7 +225,7 @@ namespace QuadaRel.Core.Services
             mailMessage.Attachments.Add(attachment);
             
             //Send the message.
-            SmtpClient client = new SmtpClient()
+            using SmtpClient client = new SmtpClient()
             {
                 Host = settingsProvider.SMTP_Host,
                 Port = settingsProvider.SMTP_Port,
