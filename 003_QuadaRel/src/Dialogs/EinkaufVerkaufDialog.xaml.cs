@@ -56,16 +56,16 @@ namespace QuadaRel.Dialogs
             if (bookingModel != null)
             {
                 
-                // First throws if the stored id is no longer in the loaded list. That exception
-                // escapes the constructor, so the dialog is never created.
+                // A stored id that is no longer in the loaded list leaves that selection empty, so
+                // the booking still opens and the entry can be chosen again.
                 if (bookingModel.Article.HasValue)
-                    selectedart = articles.First(a => a.ArtikelID == bookingModel.Article);
+                    selectedart = articles.FirstOrDefault(a => a.ArtikelID == bookingModel.Article);
                 if (bookingModel.Member.HasValue)
-                    selectedMember = members.First(m => m.MemberID == bookingModel.Member);
+                    selectedMember = members.FirstOrDefault(m => m.MemberID == bookingModel.Member);
                 if (bookingModel.Vendor.HasValue)
-                    selectedSupplier = suppliers.First(s => s.ID == bookingModel.Vendor);
+                    selectedSupplier = suppliers.FirstOrDefault(s => s.ID == bookingModel.Vendor);
                 if (bookingModel.CreditAccount != null)
-                    selectedaccount = account.First(acc => acc.Account == bookingModel.CreditAccount);
+                    selectedaccount = account.FirstOrDefault(acc => acc.Account == bookingModel.CreditAccount);
 
                 dp_Beleg.Date = Convert.ToDateTime(bookingModel.DocumentDate);
                 dp_Trans.Date = Convert.ToDateTime(bookingModel.TransactionDate);
@@ -180,10 +180,9 @@ namespace QuadaRel.Dialogs
             // A value of 0 comes from the resets in this dialog and from the field being cleared,
             // and skipping it avoids loops and needless prompts.
             if (nb_Qty.Value == 0) return;
-            // The constructor sets PrimaryButtonText to "Ändern" on every path, so while that text
-            // stays this handler never recalculates. The totals loaded from the booking are kept
-            // instead.
-            if (PrimaryButtonText == "Ändern") return;
+            // While the constructor fills in the booking the dialog is not loaded yet, so the
+            // totals loaded from the booking are kept; a quantity the user changes recalculates.
+            if (!IsLoaded) return;
             
             //Prevent calculations before Artikel is fully chosen
             if (selectedart == null)
@@ -298,9 +297,9 @@ namespace QuadaRel.Dialogs
                     return;
                 }
 
-                // Member, article and supplier are required only when the stored booking type is
-                // "Verkauf". For a new booking _bookingModel is null, so these checks are skipped.
-                if (_bookingModel?.BookingType == "Verkauf")
+                // Member, article and supplier are required for a new booking, which needs all
+                // three, and when the stored booking type is "Verkauf".
+                if (_bookingModel == null || _bookingModel.BookingType == "Verkauf")
                 {
                     if (selectedMember == null)
                     {
@@ -310,7 +309,7 @@ namespace QuadaRel.Dialogs
                     }
                 }
 
-                if (_bookingModel?.BookingType == "Verkauf")
+                if (_bookingModel == null || _bookingModel.BookingType == "Verkauf")
                 {
                     if (selectedart == null)
                     {
@@ -320,7 +319,7 @@ namespace QuadaRel.Dialogs
                     }
                 }
 
-                if (_bookingModel?.BookingType == "Verkauf")
+                if (_bookingModel == null || _bookingModel.BookingType == "Verkauf")
                 {
                     if (selectedSupplier == null)
                     {
@@ -362,6 +361,7 @@ namespace QuadaRel.Dialogs
                     else _bookingModel.Article = null;
                     if (selectedMember != null) _bookingModel.Member = selectedMember.MemberID;
                     else _bookingModel.Member = null;
+                    if (selectedMember != null) _bookingModel.DebitAccount = selectedMember.VereinsfliegerAcct;
                     if (selectedSupplier != null) _bookingModel.Vendor = selectedSupplier.ID;
                     else _bookingModel.Vendor = null;
                     _bookingModel.Quantity = (int) nb_Qty.Value;
@@ -425,8 +425,8 @@ namespace QuadaRel.Dialogs
             }
             catch (Exception ex)
             {
-                // Any exception keeps the dialog from failing, but args.Cancel stays false, so the
-                // dialog still closes after the message.
+                // The dialog stays open after the message, so the entered data is not lost.
+                args.Cancel = true;
                 _ = new MessageDialog($"Fehler beim erstellen der Buchung: {ex}", "Fehler").ShowAsync();
             }
         }
