@@ -62,11 +62,11 @@ namespace QuadaRel.Dialogs
             {
                 this.PrimaryButtonText = "Ändern";
                 this.booking = booking;
-                // First throws if the stored ID no longer exists in the loaded list, which aborts
-                // construction of the dialog.
-                if (booking.Article != null) selectedArtikel = artikels.First(a => a.ArtikelID == booking.Article);
-                if (booking.Member != null) selectedMember = members.First(m => m.MemberID == booking.Member);
-                if (booking.CreditAccount != null) selectedAccount = accountList.First(a => a.Account == booking.CreditAccount);
+                // A stored ID that no longer exists in the loaded list leaves that selection empty,
+                // so the booking still opens and the entry can be chosen again.
+                if (booking.Article != null) selectedArtikel = artikels.FirstOrDefault(a => a.ArtikelID == booking.Article);
+                if (booking.Member != null) selectedMember = members.FirstOrDefault(m => m.MemberID == booking.Member);
+                if (booking.CreditAccount != null) selectedAccount = accountList.FirstOrDefault(a => a.Account == booking.CreditAccount);
                 // This requires a document date on every existing booking; the cast throws on
                 // null.
                 dp_Beleg.Date = (DateTime)booking.DocumentDate;
@@ -196,8 +196,7 @@ namespace QuadaRel.Dialogs
 
         /// <summary>
         /// This validates the input, then updates or inserts the booking. Errors from saving are
-        /// shown with the full exception text, and the dialog still closes unless keep-open is
-        /// checked.
+        /// shown with the full exception text, and the dialog stays open.
         /// </summary>
         private void ContentDialog_PrimaryButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
         {
@@ -255,10 +254,12 @@ namespace QuadaRel.Dialogs
                     booking.Comment = TextBlock_Comment.Text;
                     // The cast truncates a fractional quantity, so 2.7 is stored as 2.
                     booking.Quantity = (int)nb_Qty.Value;
+                    booking.NetSinglePrice = (decimal)nb_NettoEinzeln.Value;
                     booking.NetPriceTotal = (decimal)nb_NettoGesamt.Value;
                     booking.BrutPriceTotal = (decimal)nb_Brutto.Value;
                     booking.Article = selectedArtikel.ArtikelID;
                     booking.Member = selectedMember.MemberID;
+                    booking.DebitAccount = selectedMember.VereinsfliegerAcct;
                     booking.CreditAccount = selectedAccount.Account;
                     bookingsService.UpdateBooking(booking);
                 }
@@ -298,8 +299,11 @@ namespace QuadaRel.Dialogs
                 {
                     // With "Fenster geöffnet lassen" checked, the close is cancelled and only
                     // article, prices, comment and quantity are cleared. Member, account and date
-                    // stay for the next sale.
+                    // stay for the next sale, which is a new booking even after an edit.
                     args.Cancel = true;
+                    booking = null;
+                    PrimaryButtonText = "Speichern";
+                    selectedArtikel = null;
                     autoSuggestBoxArtikel.Text = string.Empty;
                     nb_NettoGesamt.Value = 0;
                     nb_Brutto.Value = 0;
@@ -312,6 +316,7 @@ namespace QuadaRel.Dialogs
             }
             catch (Exception ex)
             {
+                args.Cancel = true;
                 MessageDialog msg = new MessageDialog(string.Format("Fehler beim erstellen oder ändern der Buchung: {0}", ex), "Fehler");
                 msg.ShowAsync();
                 return;
