@@ -64,14 +64,14 @@ namespace QuadaRel.Dialogs
             {
                 PrimaryButtonText = "Ändern";
                 this.booking7 = booking7;
-                // First throws if the stored member id is not in the loaded list, and the dialog
-                // then fails to open.
+                // A stored member or account that is no longer in the loaded list leaves that
+                // selection empty, so the booking still opens and it can be chosen again.
                 if (booking7.Member is not null)
-                    selectedMember = members.First(m => m.MemberID == booking7.Member);
+                    selectedMember = members.FirstOrDefault(m => m.MemberID == booking7.Member);
 
                 if (booking7.CreditAccount is not null)
                 {
-                    selectedAccount = accounts.First(a => a.Account == booking7.CreditAccount);
+                    selectedAccount = accounts.FirstOrDefault(a => a.Account == booking7.CreditAccount);
                 }
 
                 // Value throws if the stored booking has no document date.
@@ -88,11 +88,11 @@ namespace QuadaRel.Dialogs
                 PrimaryButtonText = "Ändern";
                 this.booking19 = booking19;
                 if (booking19.Member != null)
-                    selectedMember = members.First(m => m.MemberID == booking19.Member);
+                    selectedMember = members.FirstOrDefault(m => m.MemberID == booking19.Member);
 
                 if (booking19.CreditAccount != null)
                 {
-                    selectedAccount = accounts.First(a => a.Account == booking19.CreditAccount);
+                    selectedAccount = accounts.FirstOrDefault(a => a.Account == booking19.CreditAccount);
                 }
 
                 dp_Beleg.Date = booking19.DocumentDate.Value;
@@ -250,6 +250,7 @@ namespace QuadaRel.Dialogs
                     if (booking7 != null)
                     {
                         booking7.Member = selectedMember.MemberID;
+                        booking7.DebitAccount = selectedMember.VereinsfliegerAcct;
                         booking7.CreditAccount = selectedAccount.Account;
                         booking7.DocumentDate = dp_Beleg.Date.DateTime;
                         booking7.Comment = tb_Comment.Text;
@@ -261,6 +262,7 @@ namespace QuadaRel.Dialogs
                     if (booking19 != null)
                     {
                         booking19.Member = selectedMember.MemberID;
+                        booking19.DebitAccount = selectedMember.VereinsfliegerAcct;
                         booking19.CreditAccount = selectedAccount.Account;
                         booking19.DocumentDate = dp_Beleg.Date.DateTime;
                         booking19.Comment = tb_Comment.Text;
@@ -349,10 +351,15 @@ namespace QuadaRel.Dialogs
 
                 // Cancelling the close keeps the dialog open for the next purchase. The member and
                 // the date are kept, while the account, the amounts and the comment are cleared.
+                // After an edit the next save creates new bookings instead of changing these again.
                 if (cb_FensterOffen.IsChecked == true)
                 {
                     args.Cancel = true;
 
+                    this.booking7 = null;
+                    this.booking19 = null;
+                    PrimaryButtonText = "Speichern";
+                    selectedAccount = null;
                     autoSuggestBuch.Text = string.Empty;
                     nb_Netto19.Text = string.Empty;
                     nb_Brutto19.Text = string.Empty;
@@ -363,8 +370,9 @@ namespace QuadaRel.Dialogs
             }
             catch (Exception ex)
             {
-                // The full exception text, including the stack trace, is shown to the user.
-                // Because the close is not cancelled here, the dialog still closes.
+                // The full exception text, including the stack trace, is shown to the user. The
+                // dialog stays open, so the entered data is not lost.
+                args.Cancel = true;
                 MessageDialog messageDialog = new MessageDialog(string.Format("Fehler beim erstellen der Einkaufs-Buchungen: {0}", ex), "Fehler");
                 _ = messageDialog.ShowAsync();
             }

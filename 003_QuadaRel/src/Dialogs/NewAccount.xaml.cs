@@ -69,8 +69,8 @@ namespace QuadaRel.Dialogs
                     _ = assignExistingFileDialog.ShowAsync();
                     return;
                 }
-                // The caller's instance is changed in place before UpdateAccount runs, so it holds
-                // the new values even if the update throws.
+                // The caller's instance is changed in place before UpdateAccount runs; if the update
+                // throws, the list is reloaded from the database.
                 if (accountmodel != null)
                 {
                     accountmodel.Account = this.tb_Konto.Text;
@@ -93,7 +93,9 @@ namespace QuadaRel.Dialogs
             }
             catch (Exception ex)
             {
-                // Cancel is not set here, so the dialog closes after an error.
+                // The dialog stays open after an error, so the input can be corrected or dropped.
+                args.Cancel = true;
+                this.kontenplanViewModel.LoadDataAsync();
                 var dialog = new MessageDialog($"Fehler beim erstellen des Eintrags: {ex}", "Fehler");
                 _ = dialog.ShowAsync();
             }
