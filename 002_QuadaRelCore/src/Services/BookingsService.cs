@@ -392,7 +392,6 @@ namespace QuadaRel.Core.Services
         public DateTime UpdateExportPDF(List<int> bookingIDs)
         {
             DateTime exportTime = DateTime.Now;
-            if (bookingIDs.Count == 0) return exportTime;
             var sqlTable = $"set buch_pdf = '{exportTime:yyyy-MM-dd HH;mm;ss}'";
 
             string whereValues = "";
